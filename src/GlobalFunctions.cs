@@ -38,217 +38,217 @@ internal partial class GlobalFunctions {
         [DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")]
         [SuppressUnmanagedCodeSecurity, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), SecurityCritical] public static extern unsafe void* EncodePointer(void* _Ptr);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe _Cvtvec* GetCvt(std._Locinfo* p0, _Cvtvec* p1);
+        [DllImport("msvcrt", EntryPoint = "GetCvt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe _Cvtvec* GetCvt(std._Locinfo* p0, _Cvtvec* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe ushort* GetDays(std._Locinfo* p0);
+        [DllImport("msvcrt", EntryPoint = "GetDays", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe ushort* GetDays(std._Locinfo* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe ushort* GetMonths(std._Locinfo* p0);
+        [DllImport("msvcrt", EntryPoint = "GetMonths", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe ushort* GetMonths(std._Locinfo* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "IsGood", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         [return: MarshalAs(UnmanagedType.U1)]
         internal static extern unsafe bool IsGood(std.ios_base* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int GetFlags(std.ios_base* p0);
+        [DllImport("msvcrt", EntryPoint = "GetFlags", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int GetFlags(std.ios_base* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe long Width(std.ios_base* p0);
+        [DllImport("msvcrt", EntryPoint = "Width", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe long Width(std.ios_base* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe long Width(std.ios_base* p0, long p1);
+        [DllImport("msvcrt", EntryPoint = "Width", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe long Width(std.ios_base* p0, long p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void OstreamSuffix(std.OutputStream* p0);
+        [DllImport("msvcrt", EntryPoint = "OstreamSuffix", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void OstreamSuffix(std.OutputStream* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void DestroyStreamBuffer(std.StreamBuffer* p0);
+        [DllImport("msvcrt", EntryPoint = "DestroyStreamBuffer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void DestroyStreamBuffer(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void DestroyIos(std.StreamIos* p0);
+        [DllImport("msvcrt", EntryPoint = "DestroyIos", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void DestroyIos(std.StreamIos* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.OutputStream* ConstructOutputStream(std.OutputStream* p0, std.StreamBuffer* p1, [MarshalAs(UnmanagedType.U1)] bool p2, int p3);
+        [DllImport("msvcrt", EntryPoint = "ConstructOutputStream", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.OutputStream* ConstructOutputStream(std.OutputStream* p0, std.StreamBuffer* p1, [MarshalAs(UnmanagedType.U1)] bool p2, int p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetBufferBegin", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetBufferBegin(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetPutArea(std.StreamBuffer* p0, sbyte* p1, sbyte* p2, sbyte* p3);
+        [DllImport("msvcrt", EntryPoint = "SetPutArea", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetPutArea(std.StreamBuffer* p0, sbyte* p1, sbyte* p2, sbyte* p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetPutBase", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetPutBase(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetGetArea(std.StreamBuffer* p0, sbyte* p1, sbyte* p2, sbyte* p3);
+        [DllImport("msvcrt", EntryPoint = "SetGetArea", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetGetArea(std.StreamBuffer* p0, sbyte* p1, sbyte* p2, sbyte* p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void BumpPointer(std.StreamBuffer* p0, int p1);
+        [DllImport("msvcrt", EntryPoint = "BumpPointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void BumpPointer(std.StreamBuffer* p0, int p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetGetPointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetGetPointer(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetGetEnd", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetGetEnd(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetPutPointer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetPutPointer(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetPutEnd", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetPutEnd(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe long PutCharacters(std.StreamBuffer* p0, sbyte* p1, long p2);
+        [DllImport("msvcrt", EntryPoint = "PutCharacters", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe long PutCharacters(std.StreamBuffer* p0, sbyte* p1, long p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int PutCharacter(std.StreamBuffer* p0, sbyte p1);
+        [DllImport("msvcrt", EntryPoint = "PutCharacter", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int PutCharacter(std.StreamBuffer* p0, sbyte p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.StreamIos* ConstructIos(std.StreamIos* p0);
+        [DllImport("msvcrt", EntryPoint = "ConstructIos", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.StreamIos* ConstructIos(std.StreamIos* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetFill", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte GetFill(std.StreamIos* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.StreamBuffer* GetStreamBuffer(std.StreamIos* p0);
+        [DllImport("msvcrt", EntryPoint = "GetStreamBuffer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.StreamBuffer* GetStreamBuffer(std.StreamIos* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetState(std.StreamIos* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+        [DllImport("msvcrt", EntryPoint = "SetState", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetState(std.StreamIos* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.OutputStream* Flush(std.OutputStream* p0);
+        [DllImport("msvcrt", EntryPoint = "Flush", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.OutputStream* Flush(std.OutputStream* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void DestroyOutputStream(std.OutputStream* p0);
+        [DllImport("msvcrt", EntryPoint = "DestroyOutputStream", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void DestroyOutputStream(std.OutputStream* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetPutArea(std.StreamBuffer* p0, sbyte* p1, sbyte* p2);
+        [DllImport("msvcrt", EntryPoint = "SetPutArea", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SetPutArea(std.StreamBuffer* p0, sbyte* p1, sbyte* p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.StreamBuffer* ConstructStreamBuffer(std.StreamBuffer* p0);
+        [DllImport("msvcrt", EntryPoint = "ConstructStreamBuffer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.StreamBuffer* ConstructStreamBuffer(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.OutputStream* GetTiedStream(std.StreamIos* p0);
+        [DllImport("msvcrt", EntryPoint = "GetTiedStream", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe std.OutputStream* GetTiedStream(std.StreamIos* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("msvcrt", EntryPoint = "GetCurrentPosition", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* GetCurrentPosition(std.StreamBuffer* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void uno_revokeMapping(_uno_Mapping* p0);
+        [DllImport("cppu", EntryPoint = "uno_revokeMapping", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void uno_revokeMapping(_uno_Mapping* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_release(_rtl_uString* p0);
+        [DllImport("sal", EntryPoint = "rtl_uString_release", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_release(_rtl_uString* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_acquire(_typelib_TypeDescription* p0);
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_acquire", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_acquire(_typelib_TypeDescription* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_acquire(_rtl_uString* p0);
+        [DllImport("sal", EntryPoint = "rtl_uString_acquire", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_acquire(_rtl_uString* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int __CxxQueryExceptionSize();
+        [DllImport("msvcrt", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern int __CxxQueryExceptionSize();
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+        [DllImport("msvcrt", EntryPoint = "_CxxThrowException", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __CxxDetectRethrow(void* p0);
+        [DllImport("msvcrt", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __CxxDetectRethrow(void* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
+        [DllImport("msvcrt", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+        [DllImport("msvcrt", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_string_acquire(_rtl_String* p0);
+        [DllImport("sal", EntryPoint = "rtl_string_acquire", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_string_acquire(_rtl_String* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __ExceptionPtrDestroy(void* p0);
+        [DllImport("msvcrt", EntryPoint = "__ExceptionPtrDestroy", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __ExceptionPtrDestroy(void* p0);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern unsafe void delete(void* p0, ulong p1);
+        [DllImport("msvcrt", EntryPoint = "delete"), SuppressUnmanagedCodeSecurity] internal static extern unsafe void delete(void* p0, ulong p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString2String(_rtl_String** p0, char* p1, int p2, ushort p3, uint p4);
+        [DllImport("sal", EntryPoint = "rtl_uString2String", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString2String(_rtl_String** p0, char* p1, int p2, ushort p3, uint p4);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
+        [DllImport("msvcrt", EntryPoint = "__std_exception_copy", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe byte rtl_ustr_asciil_reverseEquals_WithLength(char* p0, sbyte* p1, int p2);
+        [DllImport("sal", EntryPoint = "rtl_ustr_asciil_reverseEquals_WithLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe byte rtl_ustr_asciil_reverseEquals_WithLength(char* p0, sbyte* p1, int p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void ThrowLengthError(sbyte* p0);
+        [DllImport("msvcrt", EntryPoint = "ThrowLengthError", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void ThrowLengthError(sbyte* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void ThrowBadAlloc();
+        [DllImport("msvcrt", EntryPoint = "ThrowBadAlloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern void ThrowBadAlloc();
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern int UncaughtExceptions();
+        [DllImport("msvcrt", EntryPoint = "UncaughtExceptions", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern int UncaughtExceptions();
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __ExceptionPtrCopy(void* p0, void* p1);
+        [DllImport("msvcrt", EntryPoint = "__ExceptionPtrCopy", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __ExceptionPtrCopy(void* p0, void* p1);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* @new(ulong p0);
+        [DllImport("msvcrt", EntryPoint = "new"), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* @new(ulong p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void _invoke_watson(char* p0, char* p1, char* p2, uint p3, ulong p4);
+        [DllImport("msvcrt", EntryPoint = "_invoke_watson", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void _invoke_watson(char* p0, char* p1, char* p2, uint p3, ulong p4);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+        [DllImport("msvcrt", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void sal_detail_log(sal_detail_LogLevel p0, sbyte* p1, sbyte* p2, sbyte* p3, uint p4);
+        [DllImport("sal", EntryPoint = "sal_detail_log", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void sal_detail_log(sal_detail_LogLevel p0, sbyte* p1, sbyte* p2, sbyte* p3, uint p4);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* memmove(void* p0, void* p1, ulong p2);
+        [DllImport("libc", EntryPoint = "memmove", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* memmove(void* p0, void* p1, ulong p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* calloc(ulong p0, ulong p1);
+        [DllImport("libc", EntryPoint = "calloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* calloc(ulong p0, ulong p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void abort();
+        [DllImport("libc", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern void abort();
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_string_release(_rtl_String* p0);
+        [DllImport("sal", EntryPoint = "rtl_string_release", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_string_release(_rtl_String* p0);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SizedDelete(void* p0, ulong p1);
+        [DllImport("msvcrt", EntryPoint = "SizedDelete"), SuppressUnmanagedCodeSecurity] internal static extern unsafe void SizedDelete(void* p0, ulong p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __std_exception_destroy(__std_exception_data* p0);
+        [DllImport("msvcrt", EntryPoint = "__std_exception_destroy", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void __std_exception_destroy(__std_exception_data* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_acquire(_typelib_TypeDescriptionReference* p0);
+        [DllImport("cppu", EntryPoint = "typelib_typedescriptionreference_acquire", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_acquire(_typelib_TypeDescriptionReference* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* malloc(ulong p0);
+        [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* malloc(ulong p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newFromSubString(_rtl_uString** p0, _rtl_uString* p1, int p2, int p3);
+        [DllImport("sal", EntryPoint = "rtl_uString_newFromSubString", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newFromSubString(_rtl_uString** p0, _rtl_uString* p1, int p2, int p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_release(_typelib_TypeDescription* p0);
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_release", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_release(_typelib_TypeDescription* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newConcatAsciiL(_rtl_uString** p0, _rtl_uString* p1, sbyte* p2, int p3);
+        [DllImport("sal", EntryPoint = "rtl_uString_newConcatAsciiL", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newConcatAsciiL(_rtl_uString** p0, _rtl_uString* p1, sbyte* p2, int p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_reverseCompare_WithLength(char* p0, int p1, char* p2, int p3);
+        [DllImport("sal", EntryPoint = "rtl_ustr_reverseCompare_WithLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_reverseCompare_WithLength(char* p0, int p1, char* p2, int p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void free(void* p0);
+        [DllImport("libc", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void free(void* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_new(_rtl_uString** p0);
+        [DllImport("sal", EntryPoint = "rtl_uString_new", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_new(_rtl_uString** p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newFromStr_WithLength(_rtl_uString** p0, char* p1, int p2);
+        [DllImport("sal", EntryPoint = "rtl_uString_newFromStr_WithLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newFromStr_WithLength(_rtl_uString** p0, char* p1, int p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_ensureCapacity(_rtl_uString** p0, int p1);
+        [DllImport("sal", EntryPoint = "rtl_uString_ensureCapacity", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_ensureCapacity(_rtl_uString** p0, int p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newFromLiteral(_rtl_uString** p0, sbyte* p1, int p2, int p3);
+        [DllImport("sal", EntryPoint = "rtl_uString_newFromLiteral", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newFromLiteral(_rtl_uString** p0, sbyte* p1, int p2, int p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_uStringbuffer_newFromStringBuffer(_rtl_uString** p0, int p1, _rtl_uString* p2);
+        [DllImport("sal", EntryPoint = "rtl_uStringbuffer_newFromStringBuffer", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_uStringbuffer_newFromStringBuffer(_rtl_uString** p0, int p1, _rtl_uString* p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_release(_typelib_TypeDescriptionReference* p0);
+        [DllImport("cppu", EntryPoint = "typelib_typedescriptionreference_release", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_release(_typelib_TypeDescriptionReference* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_getByName(_typelib_TypeDescription** p0, _rtl_uString* p1);
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_getByName", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_getByName(_typelib_TypeDescription** p0, _rtl_uString* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe _typelib_TypeDescriptionReference** typelib_static_type_getByTypeClass(_typelib_TypeClass p0);
+        [DllImport("cppu", EntryPoint = "typelib_static_type_getByTypeClass", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe _typelib_TypeDescriptionReference** typelib_static_type_getByTypeClass(_typelib_TypeClass p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_complete", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe byte typelib_typedescription_complete(_typelib_TypeDescription** p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_new(_typelib_TypeDescriptionReference** p0, _typelib_TypeClass p1, _rtl_uString* p2);
+        [DllImport("cppu", EntryPoint = "typelib_typedescriptionreference_new", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_new(_typelib_TypeDescriptionReference** p0, _typelib_TypeClass p1, _rtl_uString* p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe _rtl_uString* rtl_uString_alloc(int p0);
+        [DllImport("sal", EntryPoint = "rtl_uString_alloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe _rtl_uString* rtl_uString_alloc(int p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newConcat(_rtl_uString** p0, _rtl_uString* p1, _rtl_uString* p2);
+        [DllImport("sal", EntryPoint = "rtl_uString_newConcat", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_newConcat(_rtl_uString** p0, _rtl_uString* p1, _rtl_uString* p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_assign(_rtl_uString** p0, _rtl_uString* p1);
+        [DllImport("sal", EntryPoint = "rtl_uString_assign", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_uString_assign(_rtl_uString** p0, _rtl_uString* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_getDescription(_typelib_TypeDescription** p0, _typelib_TypeDescriptionReference* p1);
+        [DllImport("cppu", EntryPoint = "typelib_typedescriptionreference_getDescription", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescriptionreference_getDescription(_typelib_TypeDescription** p0, _typelib_TypeDescriptionReference* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe sbyte* __std_type_info_name(__std_type_info_data* p0, __type_info_node* p1);
+        [DllImport("msvcrt", EntryPoint = "__std_type_info_name", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe sbyte* __std_type_info_name(__std_type_info_data* p0, __type_info_node* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe byte typelib_typedescription_equals(_typelib_TypeDescription* p0, _typelib_TypeDescription* p1);
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_equals", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe byte typelib_typedescription_equals(_typelib_TypeDescription* p0, _typelib_TypeDescription* p1);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_shortenedCompare_WithLength(char* p0, int p1, char* p2, int p3, int p4);
+        [DllImport("sal", EntryPoint = "rtl_ustr_shortenedCompare_WithLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_shortenedCompare_WithLength(char* p0, int p1, char* p2, int p3, int p4);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_indexOfChar_WithLength(char* p0, int p1, [MarshalAs(UnmanagedType.U2)] char p2);
+        [DllImport("sal", EntryPoint = "rtl_ustr_indexOfChar_WithLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_indexOfChar_WithLength(char* p0, int p1, [MarshalAs(UnmanagedType.U2)] char p2);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_compare_WithLength(char* p0, int p1, char* p2, int p3);
+        [DllImport("sal", EntryPoint = "rtl_ustr_compare_WithLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int rtl_ustr_compare_WithLength(char* p0, int p1, char* p2, int p3);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_new", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void typelib_typedescription_new(_typelib_TypeDescription** p0, _typelib_TypeClass p1, _rtl_uString* p2, _typelib_TypeDescriptionReference* p3, int p4, _typelib_CompoundMember_Init* p5);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* rtl_allocateMemory(ulong p0);
+        [DllImport("sal", EntryPoint = "rtl_allocateMemory", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* rtl_allocateMemory(ulong p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_freeMemory(void* p0);
+        [DllImport("sal", EntryPoint = "rtl_freeMemory", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void rtl_freeMemory(void* p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_register(_typelib_TypeDescription** p0);
+        [DllImport("cppu", EntryPoint = "typelib_typedescription_register", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe void typelib_typedescription_register(_typelib_TypeDescription** p0);
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+        [DllImport("msvcrt", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* _getFiberPtrId();
+        [DllImport("msvcrt", EntryPoint = "_getFiberPtrId"), SuppressUnmanagedCodeSecurity] internal static extern unsafe void* _getFiberPtrId();
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void _cexit();
+        [DllImport("msvcrt", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern void _cexit();
 
-        [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl), MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity] internal static extern void Sleep(uint p0);
+        [DllImport("KERNEL32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity] internal static extern void Sleep(uint p0);
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern void __security_init_cookie();
+        [DllImport("msvcrt", EntryPoint = "__security_init_cookie"), SuppressUnmanagedCodeSecurity] internal static extern void __security_init_cookie();
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_wait_v2();
+        [DllImport("msvcrt", EntryPoint = "_Init_thread_wait_v2"), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_wait_v2();
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_notify();
+        [DllImport("msvcrt", EntryPoint = "_Init_thread_notify"), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_notify();
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_unlock();
+        [DllImport("msvcrt", EntryPoint = "_Init_thread_unlock"), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_unlock();
 
-        [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_lock();
+        [DllImport("msvcrt", EntryPoint = "_Init_thread_lock"), SuppressUnmanagedCodeSecurity] internal static extern void _Init_thread_lock();
 
     internal static unsafe void* @new(ulong size, void* _Where, StdPlacement.__clr_placement_new_t tag) {
         return _Where;
@@ -1372,7 +1372,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe ulong HelperLength(rtl.StringConcatInner* self) {
-        return GetInnerLength(self);
+        return GetInnerLength((long) self);
     }
 
     internal static unsafe char* AddData(rtl.LiteralHelper1* self, char* buffer, sbyte* str) {
@@ -1400,7 +1400,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe ulong HelperLength(rtl.StringConcatPrefix* self) {
-        return GetPrefixLength(self);
+        return GetPrefixLength((long) self);
     }
 
     internal static unsafe char* AddData(rtl.LiteralHelper32* self, char* buffer, sbyte* str) {
