@@ -94,8 +94,15 @@ public unsafe class NativeStringTests {
 public unsafe class ConcatenationTests {
     private const string Letters = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOP";
 
-    private static string Written(char* buffer, char* end) {
-        return new string(buffer, 0, (int) (end - buffer));
+    /// <summary>
+    /// What AddData wrote from buffer up to end is the expected text, and each reported length is
+    /// its length.
+    /// </summary>
+    private static void Check(string expected, char* buffer, char* end, params ulong[] lengths) {
+        Assert.Equal(expected, new string(buffer, 0, (int) (end - buffer)));
+        foreach (ulong length in lengths) {
+            Assert.Equal((ulong) expected.Length, length);
+        }
     }
 
     [Fact]
@@ -104,40 +111,26 @@ public unsafe class ConcatenationTests {
         long l = (long) &left, literal = (long) Native.Ascii(Letters);
         rtl.StringConcatInner joined = new rtl.StringConcatInner { left = l, right = (long) &right };
         long node = (long) &joined;
-        char* buffer = stackalloc char[128];
+        char* b = stackalloc char[128];
 
-        Assert.Equal("abcde", Written(buffer, GlobalFunctions.AddData((rtl.StringConcatInnerHelper*) null, buffer, &joined)));
-        Assert.Equal(5UL, GlobalFunctions.HelperLength(&joined));
-        Assert.Equal(5UL, GlobalFunctions.HelperLength((rtl.StringConcatPrefix*) &joined));
-        Assert.Equal("abcde", Written(buffer, GlobalFunctions.AddData((rtl.StringConcatMessageHelper*) null, buffer, (rtl.StringConcatMessage*) &joined)));
-        Assert.Equal("abcde", Written(buffer, GlobalFunctions.AddData((rtl.StringConcatDetailHelper*) null, buffer, (rtl.StringConcatDetail*) &joined)));
-        Assert.Equal("abcde", Written(buffer, GlobalFunctions.AddData((rtl.StringConcatTypeNameHelper*) null, buffer, (rtl.StringConcatTypeName*) &joined)));
-        Assert.Equal("abcde", Written(buffer, GlobalFunctions.AddData((rtl.StringConcatPairHelper*) null, buffer, (rtl.StringConcatPair*) &joined)));
+        Check("abcde", b, GlobalFunctions.AddData((rtl.StringConcatInnerHelper*) null, b, &joined), GlobalFunctions.HelperLength(&joined), GlobalFunctions.HelperLength((rtl.StringConcatPrefix*) &joined));
+        Check("abcde", b, GlobalFunctions.AddData((rtl.StringConcatMessageHelper*) null, b, (rtl.StringConcatMessage*) &joined));
+        Check("abcde", b, GlobalFunctions.AddData((rtl.StringConcatDetailHelper*) null, b, (rtl.StringConcatDetail*) &joined));
+        Check("abcde", b, GlobalFunctions.AddData((rtl.StringConcatTypeNameHelper*) null, b, (rtl.StringConcatTypeName*) &joined));
+        Check("abcde", b, GlobalFunctions.AddData((rtl.StringConcatPairHelper*) null, b, (rtl.StringConcatPair*) &joined));
 
         rtl.StringConcat28 c28 = new rtl.StringConcat28 { left = l, right = literal };
-        Assert.Equal("ab" + Letters.Substring(0, 28), Written(buffer, GlobalFunctions.AddData((rtl.StringConcat28Helper*) null, buffer, &c28)));
-        Assert.Equal(30UL, GlobalFunctions.HelperLength(&c28));
-        Assert.Equal(30UL, GlobalFunctions.ConcatLength(&c28));
+        Check("ab" + Letters.Substring(0, 28), b, GlobalFunctions.AddData((rtl.StringConcat28Helper*) null, b, &c28), GlobalFunctions.HelperLength(&c28), GlobalFunctions.ConcatLength(&c28));
         rtl.StringConcat43 c43 = new rtl.StringConcat43 { left = l, right = literal };
-        Assert.Equal("ab" + Letters.Substring(0, 43), Written(buffer, GlobalFunctions.AddData((rtl.StringConcat43Helper*) null, buffer, &c43)));
-        Assert.Equal(45UL, GlobalFunctions.HelperLength(&c43));
-        Assert.Equal(45UL, GlobalFunctions.ConcatLength(&c43));
+        Check("ab" + Letters.Substring(0, 43), b, GlobalFunctions.AddData((rtl.StringConcat43Helper*) null, b, &c43), GlobalFunctions.HelperLength(&c43), GlobalFunctions.ConcatLength(&c43));
         rtl.StringConcat21 c21 = new rtl.StringConcat21 { left = l, right = literal };
-        Assert.Equal("ab" + Letters.Substring(0, 21), Written(buffer, GlobalFunctions.AddData((rtl.StringConcat21Helper*) null, buffer, &c21)));
-        Assert.Equal(23UL, GlobalFunctions.HelperLength(&c21));
-        Assert.Equal(23UL, GlobalFunctions.ConcatLength(&c21));
+        Check("ab" + Letters.Substring(0, 21), b, GlobalFunctions.AddData((rtl.StringConcat21Helper*) null, b, &c21), GlobalFunctions.HelperLength(&c21), GlobalFunctions.ConcatLength(&c21));
         rtl.StringConcat37 c37 = new rtl.StringConcat37 { left = l, right = literal };
-        Assert.Equal("ab" + Letters.Substring(0, 37), Written(buffer, GlobalFunctions.AddData((rtl.StringConcat37Helper*) null, buffer, &c37)));
-        Assert.Equal(39UL, GlobalFunctions.HelperLength(&c37));
-        Assert.Equal(39UL, GlobalFunctions.ConcatLength(&c37));
+        Check("ab" + Letters.Substring(0, 37), b, GlobalFunctions.AddData((rtl.StringConcat37Helper*) null, b, &c37), GlobalFunctions.HelperLength(&c37), GlobalFunctions.ConcatLength(&c37));
         rtl.StringConcat14 c14 = new rtl.StringConcat14 { left = node, right = literal };
-        Assert.Equal("abcde" + Letters.Substring(0, 14), Written(buffer, GlobalFunctions.AddData((rtl.StringConcat14Helper*) null, buffer, &c14)));
-        Assert.Equal(19UL, GlobalFunctions.HelperLength(&c14));
-        Assert.Equal(19UL, GlobalFunctions.ConcatLength(&c14));
+        Check("abcde" + Letters.Substring(0, 14), b, GlobalFunctions.AddData((rtl.StringConcat14Helper*) null, b, &c14), GlobalFunctions.HelperLength(&c14), GlobalFunctions.ConcatLength(&c14));
         rtl.StringConcat2 c2 = new rtl.StringConcat2 { left = node, right = literal };
-        Assert.Equal("abcdeab", Written(buffer, GlobalFunctions.AddData((rtl.StringConcat2Helper*) null, buffer, &c2)));
-        Assert.Equal(7UL, GlobalFunctions.HelperLength(&c2));
-        Assert.Equal(7UL, GlobalFunctions.ConcatLength(&c2));
+        Check("abcdeab", b, GlobalFunctions.AddData((rtl.StringConcat2Helper*) null, b, &c2), GlobalFunctions.HelperLength(&c2), GlobalFunctions.ConcatLength(&c2));
 
         // The nodes that only report a length.
         rtl.StringConcat25 c25 = new rtl.StringConcat25 { left = l };
@@ -161,29 +154,28 @@ public unsafe class ConcatenationTests {
     public void LiteralHelpersWriteTheirReportedLength() {
         sbyte* s = Native.Ascii(Letters);
         char* b = stackalloc char[100];
-        Assert.Equal(Letters.Substring(0, 91), Written(b, GlobalFunctions.AddData((rtl.LiteralHelper91*) null, b, s)));
-        Assert.Equal(GlobalFunctions.LiteralLength91(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper91*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength76(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper76*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength63(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper63*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength57(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper57*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength52(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper52*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength50(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper50*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength46(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper46*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength43(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper43*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength40(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper40*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength37(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper37*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength32(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper32*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength28(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper28*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength27(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper27*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength25(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper25*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength23(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper23*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength21(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper21*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength19(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper19*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength17(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper17*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength14(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper14*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength9(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper9*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength2(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper2*) null, b, s) - b));
-        Assert.Equal(GlobalFunctions.LiteralLength1(s), (ulong) (GlobalFunctions.AddData((rtl.LiteralHelper1*) null, b, s) - b));
+        Check(Letters.Substring(0, 91), b, GlobalFunctions.AddData((rtl.LiteralHelper91*) null, b, s), GlobalFunctions.LiteralLength91(s));
+        Check(Letters.Substring(0, 76), b, GlobalFunctions.AddData((rtl.LiteralHelper76*) null, b, s), GlobalFunctions.LiteralLength76(s));
+        Check(Letters.Substring(0, 63), b, GlobalFunctions.AddData((rtl.LiteralHelper63*) null, b, s), GlobalFunctions.LiteralLength63(s));
+        Check(Letters.Substring(0, 57), b, GlobalFunctions.AddData((rtl.LiteralHelper57*) null, b, s), GlobalFunctions.LiteralLength57(s));
+        Check(Letters.Substring(0, 52), b, GlobalFunctions.AddData((rtl.LiteralHelper52*) null, b, s), GlobalFunctions.LiteralLength52(s));
+        Check(Letters.Substring(0, 50), b, GlobalFunctions.AddData((rtl.LiteralHelper50*) null, b, s), GlobalFunctions.LiteralLength50(s));
+        Check(Letters.Substring(0, 46), b, GlobalFunctions.AddData((rtl.LiteralHelper46*) null, b, s), GlobalFunctions.LiteralLength46(s));
+        Check(Letters.Substring(0, 43), b, GlobalFunctions.AddData((rtl.LiteralHelper43*) null, b, s), GlobalFunctions.LiteralLength43(s));
+        Check(Letters.Substring(0, 40), b, GlobalFunctions.AddData((rtl.LiteralHelper40*) null, b, s), GlobalFunctions.LiteralLength40(s));
+        Check(Letters.Substring(0, 37), b, GlobalFunctions.AddData((rtl.LiteralHelper37*) null, b, s), GlobalFunctions.LiteralLength37(s));
+        Check(Letters.Substring(0, 32), b, GlobalFunctions.AddData((rtl.LiteralHelper32*) null, b, s), GlobalFunctions.LiteralLength32(s));
+        Check(Letters.Substring(0, 28), b, GlobalFunctions.AddData((rtl.LiteralHelper28*) null, b, s), GlobalFunctions.LiteralLength28(s));
+        Check(Letters.Substring(0, 27), b, GlobalFunctions.AddData((rtl.LiteralHelper27*) null, b, s), GlobalFunctions.LiteralLength27(s));
+        Check(Letters.Substring(0, 25), b, GlobalFunctions.AddData((rtl.LiteralHelper25*) null, b, s), GlobalFunctions.LiteralLength25(s));
+        Check(Letters.Substring(0, 23), b, GlobalFunctions.AddData((rtl.LiteralHelper23*) null, b, s), GlobalFunctions.LiteralLength23(s));
+        Check(Letters.Substring(0, 21), b, GlobalFunctions.AddData((rtl.LiteralHelper21*) null, b, s), GlobalFunctions.LiteralLength21(s));
+        Check(Letters.Substring(0, 19), b, GlobalFunctions.AddData((rtl.LiteralHelper19*) null, b, s), GlobalFunctions.LiteralLength19(s));
+        Check(Letters.Substring(0, 17), b, GlobalFunctions.AddData((rtl.LiteralHelper17*) null, b, s), GlobalFunctions.LiteralLength17(s));
+        Check(Letters.Substring(0, 14), b, GlobalFunctions.AddData((rtl.LiteralHelper14*) null, b, s), GlobalFunctions.LiteralLength14(s));
+        Check(Letters.Substring(0, 9), b, GlobalFunctions.AddData((rtl.LiteralHelper9*) null, b, s), GlobalFunctions.LiteralLength9(s));
+        Check(Letters.Substring(0, 2), b, GlobalFunctions.AddData((rtl.LiteralHelper2*) null, b, s), GlobalFunctions.LiteralLength2(s));
+        Check(Letters.Substring(0, 1), b, GlobalFunctions.AddData((rtl.LiteralHelper1*) null, b, s), GlobalFunctions.LiteralLength1(s));
     }
 }
 
