@@ -244,9 +244,9 @@ internal partial class GlobalFunctions {
     /// Writes the characters of the OUString at address and returns the end of what was written.
     /// </summary>
     internal static unsafe char* AppendString(long address, char* buffer) {
-        _rtl_uString* data = *(_rtl_uString**) address;
-        Buffer.MemoryCopy(&data->buffer, buffer, data->length * 2L, data->length * 2L);
-        return buffer + data->length;
+        long length = (long) GetLeftLength(address);
+        Buffer.MemoryCopy(OUStringData((rtl.OUString*) address), buffer, length * 2, length * 2);
+        return buffer + length;
     }
 
     internal static unsafe char* AppendJoined(long address, char* buffer) {
