@@ -146,9 +146,13 @@ internal partial class GlobalFunctions {
     /// <summary>
     /// The block from operator new is 39 bytes longer than asked for. The result is the first
     /// 32-byte boundary at least 8 bytes into the block, and those 8 bytes below it keep the
-    /// address that new returned, which Deallocate reads back.
+    /// address that new returned, which Deallocate reads back. A request too large to add the 39
+    /// bytes to throws.
     /// </summary>
     internal static unsafe void* AllocateAligned(ulong _Bytes) {
+        if (_Bytes > ulong.MaxValue - 39) {
+            ThrowBadArrayLength();
+        }
         long block = (long) @new(_Bytes + 39);
         long aligned = (block + 39) & ~31L;
         ((long*) aligned)[-1] = block;

@@ -95,6 +95,8 @@ public unsafe class AllocationTests {
         Assert.Throws<OverflowException>(() => GlobalFunctions.AllocateWideArray(null, count));
         Assert.Throws<OverflowException>(() => GlobalFunctions.AllocateWideCount(null, *count));
         Assert.Throws<OverflowException>(() => GlobalFunctions.WideByteCount(*count));
+        // The largest accepted count takes 2^64-2 bytes, which the aligned block cannot hold.
+        Assert.Throws<OverflowException>(() => GlobalFunctions.AllocateWideCount(null, long.MaxValue));
         Assert.Equal(long.MaxValue - 1, (long) GlobalFunctions.WideMaxSize(null));
         Assert.Equal(long.MaxValue, (long) GlobalFunctions.NarrowMaxSize(null));
         Assert.Equal(long.MaxValue, (long) GlobalFunctions.WideAllocatorMaxSize(null));
