@@ -500,7 +500,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     internal static unsafe sbyte** MaxPointer(sbyte** _Left, sbyte** _Right) {
         sbyte** result = default;
-        if ((ulong) *(long*) _Left >= (ulong) *(long*) _Right) {
+        if (*_Left >= *_Right) {
             result = _Left;
         } else {
             result = _Right;
@@ -509,7 +509,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe sbyte* AllocateChars(std.NarrowAllocator* _Al, ulong* _Count) {
-        return (sbyte*) AllocateStorage((ulong)*(long*) _Count);
+        return (sbyte*) AllocateStorage(*_Count);
     }
 
     internal static unsafe sbyte* LiteralChars(ImplementationDetails.CharLiteral* literal) {
@@ -562,7 +562,7 @@ internal partial class GlobalFunctions {
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool EqualIntTypes(int _Left, int _Right) {
-        return ((_Left == _Right ? 1 : 0)) != 0;
+        return _Left == _Right;
     }
 
     /// <summary>
@@ -579,7 +579,7 @@ internal partial class GlobalFunctions {
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool EqualChars(sbyte _Left, sbyte _Right) {
-        return ((_Left == _Right ? 1 : 0)) != 0;
+        return _Left == _Right;
     }
 
     internal static unsafe void DeallocateChars(std.NarrowAllocator* self, sbyte* _Ptr, ulong _Count) {
@@ -624,13 +624,13 @@ internal partial class GlobalFunctions {
     /// 2^64-2. Example: capacity 7 gives 8 characters, which is 16 bytes.
     /// </summary>
     internal static unsafe char* AllocateWideForCapacity(std.WideAllocator* _Al, ulong* _Capacity) {
-        *(long*) _Capacity += 1;
-        ulong count = (ulong)*(long*) _Capacity;
+        *_Capacity += 1;
+        ulong count = *_Capacity;
         if (count > 9223372036854775807) {
             ThrowBadArrayLength();
         }
         void* storage = AllocateStorage(count * 2);
-        *(long*) _Capacity += -1;
+        *_Capacity -= 1;
         return (char*) storage;
     }
 
@@ -651,9 +651,9 @@ internal partial class GlobalFunctions {
     /// *_Capacity afterwards. Example: capacity 7 gives 8 bytes.
     /// </summary>
     internal static unsafe sbyte* AllocateCharsForCapacity(std.NarrowAllocator* _Al, ulong* _Capacity) {
-        *(long*) _Capacity += 1;
-        void* storage = AllocateStorage((ulong)*(long*) _Capacity);
-        *(long*) _Capacity += -1;
+        *_Capacity += 1;
+        void* storage = AllocateStorage(*_Capacity);
+        *_Capacity -= 1;
         return (sbyte*) storage;
     }
 
@@ -756,7 +756,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe void AssignWideChar(char* _Left, char* _Right) {
-        *(ushort*) _Left = *(ushort*) _Right;
+        *_Left = *_Right;
     }
 
     /// <summary>
@@ -797,7 +797,7 @@ internal partial class GlobalFunctions {
     /// The limit check comes before doubling so that count*2 always fits in a ulong.
     /// </summary>
     internal static unsafe char* AllocateWideArray(std.WideAllocator* _Al, ulong* _Count) {
-        ulong count = (ulong)*(long*) _Count;
+        ulong count = *_Count;
         if (count > 9223372036854775807) {
             ThrowBadArrayLength();
         }
@@ -889,7 +889,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe void CopyWideChar(char* _Left, char* _Right) {
-        *(ushort*) _Left = *(ushort*) _Right;
+        *_Left = *_Right;
     }
 
     /// <summary>
@@ -2190,7 +2190,7 @@ internal partial class GlobalFunctions {
             if (incremented) {
                 Cleanup(self, null);
             }
-            ThrowModuleLoadException(GetTarget((GcRootString*) self), (Exception) null);
+            ThrowModuleLoadException(GetTarget((GcRootString*) self), null);
         }
     }
 
@@ -2213,7 +2213,7 @@ internal partial class GlobalFunctions {
     {
         if (identityHandle != null) {
             IntPtr handle = new System.IntPtr(identityHandle);
-            return ((System.ValueType)GCHandle.FromIntPtr(handle));
+            return GCHandle.FromIntPtr(handle);
         }
         return null;
     }
