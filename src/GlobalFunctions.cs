@@ -449,8 +449,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     internal static unsafe sal.detail.StreamIgnore ConcatStreamIgnore(sal.detail.StreamString* left, rtl.OUString* right) {
         abort();
-        sal.detail.StreamIgnore result = default;
-        return result;
+        return default;
     }
 
     internal static unsafe void DestroyWideStringPair(std.WideStringPair* self) {
@@ -766,13 +765,9 @@ internal partial class GlobalFunctions {
     /// </summary>
     internal static int TranslateMode(int _Mode) {
         int result = 0;
-        int initial = default;
-        if ((_Mode & 1) != 0) {
-            initial = result;
-        } else {
-            initial = 4;
+        if ((_Mode & 1) == 0) {
+            result = 4;
         }
-        result = initial;
         if ((_Mode & 2) == 0) {
             result |= 2;
         }
@@ -1650,8 +1645,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     internal static unsafe sal.detail.StreamIgnore StreamRuntimeException(sal.detail.StreamStart* start, com.sun.star.uno.RuntimeException* exception) {
         abort();
-        sal.detail.StreamIgnore result = default;
-        return result;
+        return default;
     }
 
     internal static unsafe com.sun.star.uno.InterfaceReference* ConstructReference(com.sun.star.uno.InterfaceReference* self) {
@@ -1999,8 +1993,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool __scrt_is_safe_for_managed_code() {
-        uint reason = __scrt_native_dllmain_reason;
-        switch (reason) {
+        switch (__scrt_native_dllmain_reason) {
             case 0:
             case 1: {
                 return false;
@@ -2021,11 +2014,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     [SecuritySafeCritical] internal static bool IsUninitializationRequired() {
-        bool result = false;
-        if ((IsProcessShuttingDown() && !processInitialized) || (IsDomainUnloading() && !domainInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized)) {
-            result = true;
-        }
-        return result;
+        return (IsProcessShuttingDown() && !processInitialized) || (IsDomainUnloading() && !domainInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -2226,13 +2215,7 @@ internal partial class GlobalFunctions {
 
     [SecurityCritical, DebuggerStepThrough] [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasIdentity() {
-        int present;
-        if (GetIdentity() == null) {
-            present = 0;
-        } else {
-            present = 1;
-        }
-        return ((byte)present) != 0;
+        return GetIdentity() != null;
     }
 
     /// <summary>
@@ -2296,8 +2279,8 @@ internal partial class GlobalFunctions {
     }
 
     /// <summary>
-    /// Enters, then reports whether an identity exists afterwards. The atexit initializers compare
-    /// this result with true to decide whether to set up their tables.
+    /// Enters, then reports whether an identity exists afterwards. The atexit initializers set up
+    /// their tables only when this is true.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     [SecurityCritical, DebuggerStepThrough] internal static bool RegisterIdentity() {
@@ -2318,9 +2301,8 @@ internal partial class GlobalFunctions {
     /// </summary>
     [SecurityCritical, DebuggerStepThrough]
     internal static unsafe int _initatexit_m() {
-        bool expected = true;
         int result = 0;
-        if (RegisterIdentity() == expected) {
+        if (RegisterIdentity()) {
             IntPtr table = System.Runtime.InteropServices.Marshal.AllocHGlobal(256);
             __onexitbegin_m = (delegate *<void>*)EncodePointer(table.ToPointer());
             __onexitend_m = __onexitbegin_m;
@@ -2336,8 +2318,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     [SecurityCritical, DebuggerStepThrough]
     internal static unsafe int _initatexit_app_domain() {
-        bool expected = true;
-        if (RegisterIdentity() == expected) {
+        if (RegisterIdentity()) {
             IntPtr table = System.Runtime.InteropServices.Marshal.AllocHGlobal(256);
             __onexitbegin_app_domain = (delegate *<void>*)EncodePointer(table.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
@@ -2361,11 +2342,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     [SecurityCritical, DebuggerStepThrough] internal static unsafe delegate *<void*> ResolveFunctionPointer(delegate *<void*> methodToken)
     {
-        IntPtr functionPointer;
-        {
-            RuntimeMethodHandle methodHandle = GetThisModuleHandle().ResolveMethodHandle((int)(nint)methodToken);
-            functionPointer = methodHandle.GetFunctionPointer();
-        }
-        return (delegate *<void*>)functionPointer.ToPointer();
+        RuntimeMethodHandle methodHandle = GetThisModuleHandle().ResolveMethodHandle((int)(nint)methodToken);
+        return (delegate *<void*>)methodHandle.GetFunctionPointer().ToPointer();
     }
 }
