@@ -625,7 +625,7 @@ internal partial class GlobalFunctions {
     internal static unsafe char* AllocateWideForCapacity(std.WideAllocator* _Al, ulong* _Capacity) {
         *_Capacity += 1;
         ulong count = *_Capacity;
-        if (count > 9223372036854775807) {
+        if (count > long.MaxValue) {
             ThrowBadArrayLength();
         }
         void* storage = AllocateStorage(count * 2);
@@ -735,7 +735,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe ulong NarrowMaxSize(std.NarrowString* self) {
-        return 9223372036854775807;
+        return long.MaxValue;
     }
 
     /// <summary>
@@ -793,7 +793,7 @@ internal partial class GlobalFunctions {
     /// </summary>
     internal static unsafe char* AllocateWideArray(std.WideAllocator* _Al, ulong* _Count) {
         ulong count = *_Count;
-        if (count > 9223372036854775807) {
+        if (count > long.MaxValue) {
             ThrowBadArrayLength();
         }
         return (char*) AllocateStorage(count * 2);
@@ -872,7 +872,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe ulong WideAllocatorMaxSize(std.WideAllocator* allocator) {
-        return 9223372036854775807;
+        return long.MaxValue;
     }
 
     internal static unsafe ulong NarrowAllocatorMaxSize(std.NarrowAllocator* allocator) {
@@ -896,7 +896,7 @@ internal partial class GlobalFunctions {
     }
 
     internal static unsafe char* AllocateWideCount(std.WideAllocator* self, ulong _Count) {
-        if (_Count > 9223372036854775807) {
+        if (_Count > long.MaxValue) {
             ThrowBadArrayLength();
         }
         return (char*) AllocateStorage(_Count * 2);
@@ -907,7 +907,7 @@ internal partial class GlobalFunctions {
     /// characters give 6 bytes.
     /// </summary>
     internal static ulong WideByteCount(ulong _Count) {
-        if (_Count > 9223372036854775807) {
+        if (_Count > long.MaxValue) {
             ThrowBadArrayLength();
         }
         return _Count * 2;
