@@ -1079,8 +1079,8 @@ internal partial class GlobalFunctions {
         return MapPolymorphicName(unoName, false);
     }
 
-    internal static string MapCliPolymorphicName(string unoName) {
-        return MapPolymorphicName(unoName, true);
+    internal static string MapCliPolymorphicName(string cliName) {
+        return MapPolymorphicName(cliName, true);
     }
 
     /// <summary>
